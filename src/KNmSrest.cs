@@ -1,0 +1,391 @@
+using System;
+using Midas;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+using KactusDiscovery;
+using KNmSrestBD.ServiceReference;
+
+namespace KNmSrestBD
+{
+    /// <summary>
+    /// AutoDual exposes the class members to late- and early-bound COM clients. The Guid and ProgId
+    /// are what registered clients bind to, so changing them breaks existing callers.
+    /// </summary>
+    [ClassInterface(ClassInterfaceType.AutoDual), ComVisible(true)]
+    [Guid("7F30106B-F776-4AC1-8BC9-6A8FD110383D"),
+    ProgId("KNmSrestBD.KNmSrest")]
+    public class KNmSrest : IKNmSrest, IAppServer, IDisposable
+    {
+        IKNmSrestWCF com;
+        /// <summary>
+        /// Text shown to the user after a connection loss or timeout, appended to the exception
+        /// type name.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+
+        ///Trata de conectar nuevamente con el servidor y si despues de realizar el proceso de conectar nuevamente falla error
+        private void InicializaServer()
+        {
+            // Rebuilds the channel from the address values saved by the last Set_Appserver and
+            // replays the last login data, so Set_Appserver and ProgramLogin must both have run
+            // first. Only a login result of 1 throws here; a result of 0 returns normally.
+            Set_Appserver(g_valueA, g_valueB);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+                throw new COMException(g_Txterror);
+        }
+
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            try
+            {
+                object a = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null result becomes DBNull, so the COM caller receives a Null variant instead
+                // of an empty reference.
+                return (a == null) ? DBNull.Value : a;
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException) 
+            {
+                // Exactly one retry is made. An exception thrown inside this catch block is not
+                // handled by the sibling catches below, so a second failure reaches the COM caller
+                // as the raw exception.
+                InicializaServer();
+                object a = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (a == null) ? DBNull.Value : a;
+            }
+            catch (TimeoutException) 
+            {
+                InicializaServer();
+                object a = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (a == null) ? DBNull.Value : a;
+            }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            // A null CommandText is sent as "".
+            if (CommandText == null)
+                CommandText = "";
+
+            // DBNull is first turned into "" and then wrapped below, so the service receives {""}.
+            if (Params is DBNull)
+                Params = "";
+
+            object[] Par1;
+            // Anything that is not already an array is wrapped as a single element. For example, 5
+            // becomes {5}.
+            if (Params is object[] && !(Params is DBNull))
+                Par1 = (object[])Params;
+            else
+            {
+                Par1 = new object[1];
+                Par1[0] = Params;
+            }
+
+            try
+            {
+                object a = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Par1, ref OwnerData);
+                // Params is reset to "" after the call, so values the service returns in Par1
+                // never reach the caller.
+                Params = "";
+                return a;
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException) 
+            {
+                InicializaServer();
+                object a = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Par1, ref OwnerData);
+                Params = "";
+                return a;
+            }
+            catch (TimeoutException) 
+            {
+                InicializaServer();
+                object a = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Par1, ref OwnerData);
+                Params = "";
+                return a;
+            }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] miDataValue;
+
+            // Any value other than DBNull must be an object[]; anything else fails the cast and
+            // surfaces as a COMException.
+            if (!(Data is DBNull))
+                miDataValue = (object[])Data;
+            else
+            {
+                miDataValue = new object[1];
+                miDataValue[0] = "";
+            }
+
+            try
+            {
+                return this.com.AS_DataRequest(ProviderName, miDataValue);
+            }
+            catch(FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_DataRequest(ProviderName, miDataValue);
+            }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return this.com.AS_GetProviderNames();
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_GetProviderNames();
+            }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e) { throw new COMException(e.Message); }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            // These values are stored so InicializaServer can rebuild the channel after a dropped
+            // connection.
+            g_valueA = valueA;
+            g_valueB = valueB;
+            this.com = new ServiceWrapper<IKNmSrestWCF>(valueA, valueB).Channel;
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The input is saved before the cast, so it is kept for reconnects even if the
+                // cast fails.
+                g_data_in = p_data_in;
+                object[] miDataValue = (object[])p_data_in;
+                object[] miDataValueOut;
+                int b = this.com.ProgramLogin(miDataValue, out miDataValueOut, out p_txtError);
+                p_data_out = miDataValueOut;
+                return b;
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e)
+            {
+                p_data_out = (object)0;
+                p_txtError = e.Message;
+                return 0;
+            }
+            catch (TimeoutException e)
+            {
+                p_data_out = (object)0;
+                p_txtError = e.Message;
+                return 0;
+            }
+            catch (Exception e) { throw new COMException(e.Message); }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] miDataValueIN;
+
+            // DBNull is sent as the one-element array {""}.
+            if (pDataIN is DBNull)
+            {
+                miDataValueIN = new object[1];
+                miDataValueIN[0] = "";
+            }
+            else
+                miDataValueIN = (object[])pDataIN;
+
+            try
+            {
+                object[] miDataTMP;
+                int miResul1 = this.com.Generic(miDataValueIN, out miDataTMP);
+                pDataOUT = miDataTMP;
+                return miResul1;
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e) { throw new COMException(e.GetType().FullName + Message); }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return this.com.BuscarFechaServidor();
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + "  " + e.Message); }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                this.com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + "  " + e.Message); }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] miDataValueIN = (object[])pArrPrograma;
+                object[] miDataValueOut;
+                this.com.BuscarPathProgramaArreglo(miDataValueIN, pStParams, pStTipUsua, pStCodUsua, out miDataValueOut);
+                pDataOUT = miDataValueOut;
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + "  " + e.Message); }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] miDataValueIN = (object[])pDataIN;
+                int miResul = this.com.GenerarRMT(miDataValueIN);                
+                return miResul;
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + "  " + e.Message); }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] miDataValueIN = (object[])pDataIN;
+                this.com.AsignaEmpresa(miDataValueIN);
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (TimeoutException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + "  " + e.Message); }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] miDataValueIN = (object[])pDataIN;
+                object[] miDataValueOut;
+                int miResul = this.com.EjecutarSQL(miDataValueIN, out miDataValueOut, out pStError);
+                pDataOUT = miDataValueOut;
+                return miResul;
+            }
+            catch (FaultException e) { throw new COMException(e.Message); }
+            catch (CommunicationException)
+            {
+                // The cast is repeated because the array declared in the try block is out of scope
+                // inside this catch.
+                InicializaServer();
+                object[] miDataValueIN = (object[])pDataIN;
+                object[] miDataValueOut;
+                int miResul = this.com.EjecutarSQL(miDataValueIN, out miDataValueOut, out pStError);
+                pDataOUT = miDataValueOut;
+                return miResul;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                object[] miDataValueIN = (object[])pDataIN;
+                object[] miDataValueOut;
+                int miResul = this.com.EjecutarSQL(miDataValueIN, out miDataValueOut, out pStError);
+                pDataOUT = miDataValueOut;
+                return miResul;
+            }
+            catch (Exception e) { throw new COMException(e.GetType().FullName + "  " + e.Message); }
+        }
+
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                // A faulted channel must be aborted, because calling Close on it throws. Any other
+                // state is closed normally.
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+                else
+                    ((IClientChannel)com).Close();
+            }
+        }
+        #endregion
+    }
+}
