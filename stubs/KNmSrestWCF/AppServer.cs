@@ -46,6 +46,14 @@ namespace KNmSrestWCF
             return items == null ? Convert.ToString(value) : "{" + string.Join(", ", items.Select(Text)) + "}";
         }
 
+        // Answers 0 with {value}, or refuses an empty value with 1 and the refusal's text.
+        static int Answer(string value, string refusal, out object[] pDataOUT, out string pStError)
+        {
+            pDataOUT = value == "" ? null : new object[] { value };
+            pStError = value == "" ? refusal : "";
+            return value == "" ? 1 : 0;
+        }
+
         static List<string> Records(string name)
         {
             List<string> records;
@@ -126,9 +134,7 @@ namespace KNmSrestWCF
         {
             string user = Convert.ToString(pDataIN[0]);
             Print("ProgramLogin", user);
-            pDataOUT = user == "" ? null : new object[] { user };
-            pStError = user == "" ? "User is empty" : "";
-            return user == "" ? 1 : 0;
+            return Answer(user, "User is empty", out pDataOUT, out pStError);
         }
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
@@ -172,9 +178,7 @@ namespace KNmSrestWCF
         {
             string statement = Convert.ToString(pDataIN[0]);
             Print("EjecutarSQL", statement);
-            pDataOUT = statement == "" ? null : new object[] { statement };
-            pStError = statement == "" ? "The statement is empty" : "";
-            return statement == "" ? 1 : 0;
+            return Answer(statement, "The statement is empty", out pDataOUT, out pStError);
         }
     }
 }
