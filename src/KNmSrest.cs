@@ -205,9 +205,11 @@ namespace KNmSrestBD
         public void Set_Appserver(string valueA, string valueB)
         {
             // These values are stored so InicializaServer can rebuild the channel after a dropped
-            // connection.
+            // connection. The channel being replaced is aborted first, so a reconnect does not leak it.
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             this.com = new ServiceWrapper<IKNmSrestWCF>(valueA, valueB).Channel;
         }
 
@@ -229,13 +231,13 @@ namespace KNmSrestBD
             {
                 p_data_out = (object)0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = (object)0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e) { throw new COMException(e.Message); }
         }
