@@ -15,9 +15,6 @@ namespace KNmSrestWCF
     {
         // Shared by all sessions.
         static readonly Dictionary<string, List<string>> providers = new Dictionary<string, List<string>>();
-        // Kept for this session.
-        string exitedProgram;
-        object[] company;
 
         static void Main(string[] args)
         {
@@ -152,8 +149,7 @@ namespace KNmSrestWCF
 
         public void ActualizarSalidas(string pStCodProg)
         {
-            exitedProgram = pStCodProg;
-            Print("ActualizarSalidas", exitedProgram);
+            Print("ActualizarSalidas", pStCodProg);
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
@@ -170,8 +166,7 @@ namespace KNmSrestWCF
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            company = pDataIN;
-            Print("AsignaEmpresa", (object)company);
+            Print("AsignaEmpresa", (object)pDataIN);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
