@@ -11,7 +11,7 @@ namespace KNmSrestBD
     [Guid("CE2DF56E-D5B4-49C0-9D5E-C4900393352E")]
     public interface IKNmSrest
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

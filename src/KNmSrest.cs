@@ -25,8 +25,8 @@ namespace KNmSrestBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         ///Trata de conectar nuevamente con el servidor y si despues de realizar el proceso de conectar nuevamente falla error
         private void InicializaServer()
@@ -34,7 +34,7 @@ namespace KNmSrestBD
             // Rebuilds the channel from the address values saved by the last Set_Appserver and
             // replays the last login data, so Set_Appserver and ProgramLogin must both have run
             // first. Only a login result of 1 throws here; a result of 0 returns normally.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -202,15 +202,15 @@ namespace KNmSrestBD
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // These values are stored so InicializaServer can rebuild the channel after a dropped
             // connection. The channel being replaced is aborted first, so a reconnect does not leak it.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            this.com = new ServiceWrapper<IKNmSrestWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IKNmSrestWCF>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
