@@ -43,10 +43,10 @@ namespace KNmSrestBD
         {
             try
             {
-                object a = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object miResul = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull, so the COM caller receives a Null variant instead
                 // of an empty reference.
-                return (a == null) ? DBNull.Value : a;
+                return (miResul == null) ? DBNull.Value : miResul;
             }
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException) 
@@ -55,14 +55,14 @@ namespace KNmSrestBD
                 // handled by the sibling catches below, so a second failure reaches the COM caller
                 // as the raw exception.
                 InicializaServer();
-                object a = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (a == null) ? DBNull.Value : a;
+                object miResul = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (miResul == null) ? DBNull.Value : miResul;
             }
             catch (TimeoutException) 
             {
                 InicializaServer();
-                object a = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (a == null) ? DBNull.Value : a;
+                object miResul = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (miResul == null) ? DBNull.Value : miResul;
             }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -77,39 +77,39 @@ namespace KNmSrestBD
             if (Params is DBNull)
                 Params = "";
 
-            object[] Par1;
+            object[] miParams;
             // Anything that is not already an array is wrapped as a single element. For example, 5
             // becomes {5}.
             if (Params is object[] && !(Params is DBNull))
-                Par1 = (object[])Params;
+                miParams = (object[])Params;
             else
             {
-                Par1 = new object[1];
-                Par1[0] = Params;
+                miParams = new object[1];
+                miParams[0] = Params;
             }
 
             try
             {
-                object a = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Par1, ref OwnerData);
-                // Params is reset to "" after the call, so values the service returns in Par1
+                object miResul = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref miParams, ref OwnerData);
+                // Params is reset to "" after the call, so values the service returns in miParams
                 // never reach the caller.
                 Params = "";
-                return a;
+                return miResul;
             }
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException) 
             {
                 InicializaServer();
-                object a = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Par1, ref OwnerData);
+                object miResul = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref miParams, ref OwnerData);
                 Params = "";
-                return a;
+                return miResul;
             }
             catch (TimeoutException) 
             {
                 InicializaServer();
-                object a = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Par1, ref OwnerData);
+                object miResul = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref miParams, ref OwnerData);
                 Params = "";
-                return a;
+                return miResul;
             }
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -222,9 +222,9 @@ namespace KNmSrestBD
                 g_data_in = p_data_in;
                 object[] miDataValue = (object[])p_data_in;
                 object[] miDataValueOut;
-                int b = this.com.ProgramLogin(miDataValue, out miDataValueOut, out p_txtError);
+                int miResul = this.com.ProgramLogin(miDataValue, out miDataValueOut, out p_txtError);
                 p_data_out = miDataValueOut;
-                return b;
+                return miResul;
             }
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException e)
@@ -257,10 +257,10 @@ namespace KNmSrestBD
 
             try
             {
-                object[] miDataTMP;
-                int miResul1 = this.com.Generic(miDataValueIN, out miDataTMP);
-                pDataOUT = miDataTMP;
-                return miResul1;
+                object[] miDataValueOut;
+                int miResul = this.com.Generic(miDataValueIN, out miDataValueOut);
+                pDataOUT = miDataValueOut;
+                return miResul;
             }
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException e) { throw new COMException(e.GetType().FullName + Message); }
