@@ -80,7 +80,7 @@ namespace KNmSrestBD
             object[] miParams;
             // Anything that is not already an array is wrapped as a single element. For example, 5
             // becomes {5}.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 miParams = (object[])Params;
             else
             {
@@ -229,13 +229,13 @@ namespace KNmSrestBD
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException e)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 1;
             }
             catch (TimeoutException e)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 1;
             }
@@ -312,8 +312,7 @@ namespace KNmSrestBD
             try
             {
                 object[] miDataValueIN = (object[])pDataIN;
-                int miResul = this.com.GenerarRMT(miDataValueIN);                
-                return miResul;
+                return this.com.GenerarRMT(miDataValueIN);
             }
             catch (FaultException e) { throw new COMException(e.Message); }
             catch (CommunicationException e) { throw new COMException(e.GetType().FullName + "  " + Message); }
