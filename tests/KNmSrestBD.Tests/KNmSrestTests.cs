@@ -21,8 +21,6 @@ namespace KNmSrestBD.Tests
             server.AS_ApplyUpdates(provider, records, -1, out errors, ref owner);
         }
 
-        // One test a job.
-
         [Fact]
         public void ProgramLogin_AnswersTheLoginOrItsRefusal()
         {
@@ -188,8 +186,6 @@ namespace KNmSrestBD.Tests
             server.Dispose();
             Assert.Throws<COMException>(() => server.BuscarFechaServidor());
         }
-
-        // The rules and error paths the jobs rest on.
 
         [Fact]
         public void ServerFaults_ReachTheCallerAsCOMExceptions()
